@@ -133,7 +133,7 @@ namespace gunmod
             }
             else if (Input.IsPressed(InputKey.H))
             {
-                shootTogether.add(this.Mission, chosed);
+                shootTogether.ToggleVolley(this.Mission, chosed);
             }
             else if (Input.IsPressed(InputKey.Numpad6))
             {
@@ -328,7 +328,7 @@ namespace gunmod
             {
                 for (int i = 0; i <= 4; i += 1)
                 {
-                    if (!agent.Equipment[i].IsEmpty && gunhelper.getGunType(agent.Equipment[i]) != GunType.noGun && gunhelper.isCrossbow(agent.Equipment[i]))
+                    if (!agent.Equipment[i].IsEmpty && gunhelper.getGunType(agent.Equipment[i]) != GunType.NULL && gunhelper.isCrossbow(agent.Equipment[i]))
                     {
                         riflegun rifle = new riflegun(agent,agent.Equipment[i]);
                         Rifleguns.Add(rifle);
@@ -675,7 +675,7 @@ namespace gunmod
         {
             // Only weapons that are both a gun type and a crossbow get gun sounds and fire state.
             // Other missiles pass straight to the base handler.
-            if (gunhelper.getGunType(shooterAgent.Equipment[weaponIndex]) != GunType.noGun && gunhelper.isCrossbow(shooterAgent.Equipment[weaponIndex]))
+            if (gunhelper.getGunType(shooterAgent.Equipment[weaponIndex]) != GunType.NULL && gunhelper.isCrossbow(shooterAgent.Equipment[weaponIndex]))
             {
                 if (Agent.Main != null && Agent.Main.IsActive())
                 {
