@@ -25,6 +25,14 @@ namespace gunmod
         {
             gameInitializer.AddBehavior(new newFunction());
         }
+        protected override void OnGameStart(Game game, IGameStarter gameStarterObject)
+        {
+            base.OnGameStart(game, gameStarterObject);
+            if (gameStarterObject is CampaignGameStarter starter)
+            {
+                AddBehaviors(starter);
+            }
+        }
         private void AddMissionBehaviors(Mission mission)
         {
             // Each mission gets a fresh logic instance, which replaces the field.
@@ -68,9 +76,8 @@ namespace gunmod
         private void ixmelix_test() {
             InformationManager.ShowTextInquiry(new TextInquiryData("开发者测试", "输入代码", true, true, "确定", "取消", code =>
             {
-                // This is a substring match, so any input that contains the code passes, for
-                // example "x010502x".
-                if (code.Contains("010502"))
+                // Only the exact code passes.
+                if (code == "010502")
                 {
                     ixmelix_test_result();
                 }

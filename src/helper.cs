@@ -41,11 +41,11 @@ namespace gunmod
             /// </summary>
             public Random(int y) : base(y) { }
             /// <summary>
-            /// Returns a value from a up to but not including b, as System.Random.Next does.
+            /// Returns a value from a up to and including b.
             /// </summary>
             public int Int(int a, int b)
             {
-                return base.Next(a, b);
+                return base.Next(a, b + 1);
             }
         }
         #endregion

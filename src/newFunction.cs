@@ -162,8 +162,8 @@ namespace gunmod
             }, MenuCallbackArgs =>
             {
 
-                // Requires strictly more than 50 gold, so a hero with exactly 50 is refused.
-                if (Hero.MainHero.Gold > 50)
+                // Requires at least 50 gold, the price.
+                if (Hero.MainHero.Gold >= 50)
                 {
                     Hero.MainHero.ChangeHeroGold(-50);
                     var p = MobileParty.MainParty;

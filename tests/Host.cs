@@ -1,6 +1,9 @@
 using System.IO;
 using System.Reflection;
 using gunmod;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.Core;
+using TaleWorlds.MountAndBlade;
 using Xunit;
 
 // The mod and the stand-in keep their state in statics, as the game does: one test at a time.
@@ -27,6 +30,56 @@ namespace gunmod.Tests
         public static T Private<T>(string field)
         {
             return (T)typeof(riflegun).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+    }
+
+    /// <summary>The module loaded as the game loads it, and a new campaign: a main hero with gold in a town.</summary>
+    static class World
+    {
+        public static string ModuleRoot
+        {
+            get
+            {
+                string dir = Path.GetDirectoryName(typeof(World).Assembly.Location);
+                while (!System.IO.File.Exists(Path.Combine(dir, "SubModule.xml")))
+                {
+                    dir = Path.GetDirectoryName(dir);
+                }
+                return dir;
+            }
+        }
+
+        public static void NewCampaign(int gold = 100)
+        {
+            GameHost.LoadModule(ModuleRoot, typeof(SubModule).Assembly);
+            SubModule.time = CampaignTime.Never;
+            InformationManager.Messages.Clear();
+            Hero.MainHero = new Hero("玩家", gold);
+            MobileParty.MainParty = new MobileParty();
+            Settlement.CurrentSettlement = new Settlement("城镇");
+            Kingdom.All.Clear();
+            GameHost.StartCampaign();
+        }
+
+        public static int Troops(string id)
+        {
+            return MobileParty.MainParty.MemberRoster.GetTroopCount(CharacterObject.Find(id));
+        }
+    }
+
+    /// <summary>Rolls the same share of every range: 0 gives the lowest value, 0.999 the highest.</summary>
+    class FixedRandom : helper.Random
+    {
+        readonly double share;
+
+        public FixedRandom(double share) : base(0)
+        {
+            this.share = share;
+        }
+
+        protected override double Sample()
+        {
+            return share;
         }
     }
 }
