@@ -340,8 +340,6 @@ namespace TaleWorlds.MountAndBlade
 
         public float GetCurrentActionProgress(int channelNo) => actionProgress[channelNo];
 
-        public float GetCurrentActionSpeed(int channelNo) => actionSpeed[channelNo];
-
         public ActionStage GetCurrentActionStage(int channelNo) => ActionStage.None;
 
         public void SetCurrentActionSpeed(int channelNo, float speed)

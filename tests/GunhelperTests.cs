@@ -30,5 +30,32 @@ namespace gunmod.Tests
                 Assert.Equal(Agent.ControllerType.AI, agents[i].Controller);
             }
         }
+
+        static Agent Archer(Mission mission, bool loaded)
+        {
+            return mission.SpawnAgent(null, FormationClass.Ranged, true, new MissionWeapon(Battle.Bow, null, (short)(loaded ? 2 : 0)));
+        }
+
+        [Fact]
+        public void ReadinessCountsActiveBowUsersAndTheVolleyShareIsStrict()
+        {
+            Mission mission = new Mission();
+            List<Agent> agents = new List<Agent> { Archer(mission, true), Archer(mission, true), Archer(mission, true), Archer(mission, false) };
+            Assert.True(agents.isAlmostReadyToShoot(0.5));
+            Assert.False(agents.isAlmostReadyToShoot(0.75));
+            Assert.False(agents.isReadyToShoot());
+            Assert.False(agents.isReadyToAttack());
+            Assert.True(agents.notShootYet());
+            mission.RemoveAgent(agents[3], null, AgentState.Killed);
+            Assert.True(agents.isReadyToShoot());
+            Assert.False(agents.isAlmostReadyToShoot(1.5));
+            Agent swordsman = mission.SpawnAgent(null, FormationClass.Infantry, true);
+            agents.Add(swordsman);
+            Assert.True(agents.isAlmostReadyToShoot(0.99));
+            Assert.True(agents.isReadyToAttack());
+            Assert.False(swordsman.notShootYet());
+            Assert.False(new List<Agent>().isAlmostReadyToShoot(0));
+            Assert.False(new List<Agent> { swordsman }.notShootYet());
+        }
     }
 }

@@ -67,6 +67,47 @@ namespace gunmod.Tests
         }
     }
 
+    /// <summary>A loaded game with the given settings (none: the defaults), and a mission opened in it.</summary>
+    static class Battle
+    {
+        public static readonly ItemObject Shield = new ItemObject("shield", "盾", new WeaponComponentData(WeaponClass.LargeShield, 0));
+        public static readonly ItemObject Bow = new ItemObject("bow", "弓", new WeaponComponentData(WeaponClass.Bow, 0));
+
+        public static Mission Open(string settings = null)
+        {
+            if (settings == null)
+            {
+                Settings.Remove();
+            }
+            else
+            {
+                Settings.Write(settings);
+            }
+            World.NewCampaign();
+            GameHost.StartCampaign(GameHost.SaveCampaign());
+            return GameHost.OpenMission();
+        }
+
+        public static dvMissionLogic Logic
+        {
+            get { return (dvMissionLogic)Mission.Current.MissionBehaviors[0]; }
+        }
+
+        /// <summary>The module's item, loaded with a bullet when asked.</summary>
+        public static MissionWeapon Gun(string id, bool loaded = false)
+        {
+            return new MissionWeapon(Items.All.Find(i => i.StringId == id), loaded ? Items.All.Find(i => i.StringId == "dv_bullet") : null);
+        }
+
+        public static void Run(float seconds)
+        {
+            for (int frame = 0; frame < seconds / GameHost.FrameTime; frame++)
+            {
+                GameHost.Tick();
+            }
+        }
+    }
+
     /// <summary>Rolls the same share of every range: 0 gives the lowest value, 0.999 the highest.</summary>
     class FixedRandom : helper.Random
     {
