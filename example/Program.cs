@@ -32,7 +32,7 @@ static class Program
 
         Hero.MainHero = new Hero("玩家", 120);
         MobileParty.MainParty = new MobileParty();
-        Settlement.CurrentSettlement = new Settlement("城镇");
+        Settlement.CurrentSettlement = new Settlement();
         Hero lord = new Hero("领主", 5000);
         MobileParty lordParty = new MobileParty();
         lordParty.MemberRoster.AddToCounts(new CharacterObject("lord", "领主", true), 1);

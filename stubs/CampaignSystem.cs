@@ -151,13 +151,6 @@ namespace TaleWorlds.CampaignSystem
     public class Settlement
     {
         public static Settlement CurrentSettlement { get; set; }
-
-        public string Name { get; }
-
-        public Settlement(string name)
-        {
-            Name = name;
-        }
     }
 
     public class Hero
@@ -222,7 +215,6 @@ namespace TaleWorlds.CampaignSystem
         public delegate bool OnConditionDelegate();
         public delegate void OnConsequenceDelegate();
 
-        public string Id { get; }
         public string InputToken { get; }
         public string OutputToken { get; }
         public string Text { get; }
@@ -233,7 +225,6 @@ namespace TaleWorlds.CampaignSystem
         internal ConversationSentence(string id, string inputToken, string outputToken, string text, bool isPlayer,
             OnConditionDelegate condition, OnConsequenceDelegate consequence)
         {
-            Id = id;
             InputToken = inputToken;
             OutputToken = outputToken;
             Text = text;
@@ -294,7 +285,6 @@ namespace TaleWorlds.CampaignSystem.GameMenus
         public delegate void OnConsequenceDelegate(MenuCallbackArgs args);
 
         public string MenuId { get; }
-        public string OptionId { get; }
         public string Text { get; }
         internal OnConditionDelegate Condition { get; }
         internal OnConsequenceDelegate Consequence { get; }
@@ -302,7 +292,6 @@ namespace TaleWorlds.CampaignSystem.GameMenus
         internal GameMenuOption(string menuId, string optionId, string text, OnConditionDelegate condition, OnConsequenceDelegate consequence)
         {
             MenuId = menuId;
-            OptionId = optionId;
             Text = text;
             Condition = condition;
             Consequence = consequence;

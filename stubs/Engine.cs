@@ -74,22 +74,20 @@ namespace TaleWorlds.Engine
     public class ParticleSystem
     {
         public string Name { get; }
-        public sbyte BoneIndex { get; }
         public bool Enabled { get; private set; } = true;
         public float EmissionRateMultiplier { get; private set; } = 1f;
         public MatrixFrame LocalFrame { get; private set; }
 
-        ParticleSystem(string name, sbyte boneIndex, MatrixFrame frame)
+        ParticleSystem(string name, MatrixFrame frame)
         {
             Name = name;
-            BoneIndex = boneIndex;
             LocalFrame = frame;
         }
 
         /// <summary>The system joins the particle systems of the skeleton's entity.</summary>
         public static ParticleSystem CreateParticleSystemAttachedToBone(string systemName, Skeleton skeleton, sbyte boneIndex, ref MatrixFrame boneLocalFrame)
         {
-            ParticleSystem system = new ParticleSystem(systemName, boneIndex, boneLocalFrame);
+            ParticleSystem system = new ParticleSystem(systemName, boneLocalFrame);
             skeleton.Entity.ParticleSystems.Add(system);
             return system;
         }
@@ -112,19 +110,13 @@ namespace TaleWorlds.Engine
 
     public class Light
     {
-        public float Radius { get; }
         public float Intensity { get; set; }
         public MatrixFrame Frame { get; set; }
         public bool ShadowEnabled { get; set; }
         public Vec3 LightColor { get; set; }
         public bool Disposed { get; private set; }
 
-        Light(float radius)
-        {
-            Radius = radius;
-        }
-
-        public static Light CreatePointLight(float lightRadius) => new Light(lightRadius);
+        public static Light CreatePointLight(float lightRadius) => new Light();
 
         public void Dispose()
         {
@@ -134,18 +126,12 @@ namespace TaleWorlds.Engine
 
     public class GameEntity
     {
-        public Scene Scene { get; }
         /// <summary>Meshes by the bone they hang on.</summary>
         public List<KeyValuePair<sbyte, Mesh>> BoneMeshes { get; } = new List<KeyValuePair<sbyte, Mesh>>();
         public List<Light> Lights { get; } = new List<Light>();
         public List<ParticleSystem> ParticleSystems { get; } = new List<ParticleSystem>();
 
-        GameEntity(Scene scene)
-        {
-            Scene = scene;
-        }
-
-        public static GameEntity CreateEmpty(Scene scene, bool isModifiableFromEditor = true) => new GameEntity(scene);
+        public static GameEntity CreateEmpty(Scene scene, bool isModifiableFromEditor = true) => new GameEntity();
 
         public void AddMeshToBone(sbyte boneIndex, Mesh mesh)
         {

@@ -56,7 +56,7 @@ namespace gunmod.Tests
             InformationManager.Messages.Clear();
             Hero.MainHero = new Hero("玩家", gold);
             MobileParty.MainParty = new MobileParty();
-            Settlement.CurrentSettlement = new Settlement("城镇");
+            Settlement.CurrentSettlement = new Settlement();
             Kingdom.All.Clear();
             GameHost.StartCampaign();
         }

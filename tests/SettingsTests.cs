@@ -1,3 +1,7 @@
+using System.Linq;
+using TaleWorlds.Core;
+using TaleWorlds.InputSystem;
+using TaleWorlds.MountAndBlade;
 using Xunit;
 
 namespace gunmod.Tests
@@ -46,6 +50,16 @@ namespace gunmod.Tests
             Assert.Equal(0.3f, helper.rate);
             Assert.False(dvMissionLogic.usingSlowmotion);
             Assert.False(helper.usingreplace);
+        }
+
+        [Fact]
+        public void Numpad6InAMissionReloadsTheFile()
+        {
+            Battle.Open().IsLoadingFinished = true;
+            Settings.Write("[齐射]\n强制开火时长=7\n");
+            GameHost.PressKey(InputKey.Numpad6);
+            Assert.Equal("加载配置文件", InformationManager.Messages.Last());
+            Assert.Equal(7f, shootTogether.fireTime);
         }
     }
 }
