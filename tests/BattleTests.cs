@@ -10,8 +10,6 @@ namespace gunmod.Tests
 {
     public class BattleTests
     {
-        static readonly MissionWeapon Bullets = new MissionWeapon(Items.All.Find(i => i.StringId == "dv_bullet"));
-
         static Mesh HandMesh(Agent agent)
         {
             return agent.AgentVisuals.GetEntity().BoneMeshes.Single().Value;
