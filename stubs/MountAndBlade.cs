@@ -267,7 +267,7 @@ namespace TaleWorlds.MountAndBlade
         public static Agent Main => Mission.Current?.MainAgent;
 
         public int Index { get; }
-        public AgentState State { get; private set; } = AgentState.Active;
+        public AgentState State { get; internal set; } = AgentState.Active;
         public bool IsMainAgent => this == Main;
         public bool IsHuman { get; set; } = true;
         public Vec3 Position { get; set; }
@@ -313,11 +313,6 @@ namespace TaleWorlds.MountAndBlade
             Health = 0;
             DeathBlow = b;
             mission.RemoveAgent(this, mission.AllAgents.Find(a => a.Index == b.OwnerId), AgentState.Killed);
-        }
-
-        internal void Remove(AgentState state)
-        {
-            State = state;
         }
 
         public void MakeVoice(SkinVoiceManager.SkinVoiceType voiceType, SkinVoiceManager.CombatVoiceNetworkPredictionType predictionType)
@@ -483,7 +478,7 @@ namespace TaleWorlds.MountAndBlade
 
         public void RemoveAgent(Agent agent, Agent affector, AgentState state)
         {
-            agent.Remove(state);
+            agent.State = state;
             foreach (MissionBehavior behavior in MissionBehaviors)
             {
                 behavior.OnAgentRemoved(agent, affector, state, new KillingBlow { OwnerId = affector?.Index ?? -1 });
