@@ -348,7 +348,7 @@ namespace gunmod
 
         /// <summary>
         /// An existing entry that matches this agent and gun type is reused. Otherwise a new one is
-        /// created on first shot, which covers agents missed in OnAgentBuild.
+        /// created and started on first shot, which covers agents missed in OnAgentBuild.
         /// </summary>
         public void setfire(Agent gun,MissionWeapon weapon)
         {
@@ -362,6 +362,7 @@ namespace gunmod
             }
             riflegun rifle = new riflegun(gun, weapon);
             Rifleguns.Add(rifle);
+            rifle.start();
             rifle.openfire();
         }
 

@@ -440,6 +440,12 @@ namespace TaleWorlds.MountAndBlade
             return agent;
         }
 
+        /// <summary>Host: an agent picks up a weapon into a slot mid-battle.</summary>
+        public void PickUp(Agent agent, EquipmentIndex slot, MissionWeapon weapon)
+        {
+            agent.Equipment.Weapons[(int)slot] = weapon;
+        }
+
         /// <summary>Host: one frame of the mission.</summary>
         public void Tick(float dt)
         {

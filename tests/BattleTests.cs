@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
 using TaleWorlds.InputSystem;
@@ -96,6 +97,21 @@ namespace gunmod.Tests
             mission.CameraFrame = new MatrixFrame(Mat3.Identity, new Vec3(0, 9, 0));
             mission.Shoot(shooter, EquipmentIndex.Weapon0);
             Assert.Equal(3, mission.Sounds.Count);
+        }
+
+        [Fact]
+        public void AGunPickedUpInBattleFiresWithItsEffectsAndReload()
+        {
+            Mission mission = Battle.Open();
+            Agent shooter = mission.SpawnAgent(null, FormationClass.Ranged, true);
+            mission.IsLoadingFinished = true;
+            GameHost.Tick();
+            mission.PickUp(shooter, EquipmentIndex.Weapon0, Battle.Gun("dv_gun", true));
+            mission.Shoot(shooter, EquipmentIndex.Weapon0);
+            Assert.NotEmpty(mission.Sounds);
+            Assert.Equal(100, shooter.AgentVisuals.GetEntity().Lights.Single().Intensity);
+            riflegun gun = Battle.Logic.getfirstgun(shooter);
+            Assert.Equal(Settings.Private<float>("Greloadtime"), typeof(riflegun).GetField("reloadtimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gun));
         }
 
         [Fact]
