@@ -164,7 +164,8 @@ namespace gunmod
                     player.Health += 0.0001f;
                 }
                 // With slowmotionHp at 0.5, lowHp is set once health drops below half of
-                // HealthLimit. slowmotion() reads this flag on the same tick.
+                // HealthLimit, and cleared once the player is gone or inactive. slowmotion() runs
+                // first in a tick, so it reads the flag on the next tick.
                 if (player.Health < player.HealthLimit * slowmotionHp)
                 {
                     if (lop % 4 == 0)
@@ -185,6 +186,10 @@ namespace gunmod
                 {
                     player.MountAgent.Health += 0.0001f;
                 }
+            }
+            else
+            {
+                lowHp = false;
             }
         }
 

@@ -212,6 +212,12 @@ namespace gunmod.Tests
             mission.EndBattle();
             GameHost.Tick();
             Assert.False(mission.Scene.SlowMotionMode);
+            player.Health = 30;
+            Battle.Run(0.1f);
+            Assert.True(mission.Scene.SlowMotionMode);
+            mission.RemoveAgent(player, null, AgentState.Killed);
+            Battle.Run(0.1f);
+            Assert.False(mission.Scene.SlowMotionMode);
         }
 
         [Fact]
