@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using System.Reflection;
 using TaleWorlds.Library;
 using TaleWorlds.Core;
@@ -65,19 +66,19 @@ namespace gunmod
             hasIniReloaded = true;
             // Each configured reload time gets 2 seconds added. For example, the default "9" for
             // 步枪 becomes 11 seconds.
-            Hreloadtime = (float)Convert.ToDouble(INIHelper.Read("装弹时间", "三眼神铳", "16", iniPath)) + 2;
-            Greloadtime = (float)Convert.ToDouble(INIHelper.Read("装弹时间", "步枪", "9", iniPath))+ 2;
-            Breloadtime = (float)Convert.ToDouble(INIHelper.Read("装弹时间", "双管步枪", "12", iniPath)) + 2;
-            Sreloadtime = (float)Convert.ToDouble(INIHelper.Read("装弹时间", "简易火铳", "10", iniPath)) + 2;
-            scaleSmoke = (int)Convert.ToDouble(INIHelper.Read("特效", "烟雾尺寸", "6", iniPath));
+            Hreloadtime = (float)Convert.ToDouble(INIHelper.Read("装弹时间", "三眼神铳", "16", iniPath), CultureInfo.InvariantCulture) + 2;
+            Greloadtime = (float)Convert.ToDouble(INIHelper.Read("装弹时间", "步枪", "9", iniPath), CultureInfo.InvariantCulture)+ 2;
+            Breloadtime = (float)Convert.ToDouble(INIHelper.Read("装弹时间", "双管步枪", "12", iniPath), CultureInfo.InvariantCulture) + 2;
+            Sreloadtime = (float)Convert.ToDouble(INIHelper.Read("装弹时间", "简易火铳", "10", iniPath), CultureInfo.InvariantCulture) + 2;
+            scaleSmoke = (int)Convert.ToDouble(INIHelper.Read("特效", "烟雾尺寸", "6", iniPath), CultureInfo.InvariantCulture);
             usingmesh =Convert.ToBoolean(INIHelper.Read("特效", "使用模型", "true", iniPath));
             // The shootTogether, dvMissionLogic and helper statics are set from this class, so
             // they only take their file values once this method has run.
-            shootTogether.rate = (float)Convert.ToDouble(INIHelper.Read("齐射", "齐射比例", "0.9", iniPath));
-           shootTogether.fireTime = (float)Convert.ToDouble(INIHelper.Read("齐射", "强制开火时长", "4.5", iniPath));
-            dvMissionLogic.rate = (float)Convert.ToDouble(INIHelper.Read("穿盾", "伤害比例", "0.3", iniPath));
-            dvMissionLogic.slowmotionHp = (float)Convert.ToDouble(INIHelper.Read("自动恢复", "强制慢动作体力", "0.5", iniPath));
-            helper.rate = (float)Convert.ToDouble(INIHelper.Read("部队", "火枪手比例", "0.3", iniPath));
+            shootTogether.rate = (float)Convert.ToDouble(INIHelper.Read("齐射", "齐射比例", "0.9", iniPath), CultureInfo.InvariantCulture);
+           shootTogether.fireTime = (float)Convert.ToDouble(INIHelper.Read("齐射", "强制开火时长", "4.5", iniPath), CultureInfo.InvariantCulture);
+            dvMissionLogic.rate = (float)Convert.ToDouble(INIHelper.Read("穿盾", "伤害比例", "0.3", iniPath), CultureInfo.InvariantCulture);
+            dvMissionLogic.slowmotionHp = (float)Convert.ToDouble(INIHelper.Read("自动恢复", "强制慢动作体力", "0.5", iniPath), CultureInfo.InvariantCulture);
+            helper.rate = (float)Convert.ToDouble(INIHelper.Read("部队", "火枪手比例", "0.3", iniPath), CultureInfo.InvariantCulture);
             dvMissionLogic.usingSlowmotion= Convert.ToBoolean(INIHelper.Read("自动恢复", "开启", "false", iniPath));
             helper.usingreplace = Convert.ToBoolean(INIHelper.Read("部队", "开启", "false", iniPath));
 

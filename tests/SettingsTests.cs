@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using TaleWorlds.Core;
 using TaleWorlds.InputSystem;
@@ -13,7 +14,10 @@ namespace gunmod.Tests
         {
             Settings.Write("[装弹时间]\n三眼神铳=20\n步枪 = -5\n双管步枪=1\n简易火铳=0\n[特效]\n烟雾尺寸=2\n使用模型=false\n" +
                 "[齐射]\n齐射比例=1.5\n强制开火时长=0.2\n[穿盾]\n伤害比例=0.8\n[自动恢复]\n强制慢动作体力=0.4\n开启=true\n[部队]\n火枪手比例=0.2\n开启=true\n");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             riflegun.getint();
+            CultureInfo.CurrentCulture = culture;
             Assert.Equal(22f, Settings.Private<float>("Hreloadtime"));
             Assert.Equal(2f, Settings.Private<float>("Greloadtime"));
             Assert.Equal(3f, Settings.Private<float>("Breloadtime"));
