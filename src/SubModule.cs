@@ -65,6 +65,7 @@ namespace gunmod
         {
             base.OnNewGameCreated(game, initializerObject);
             load = true;
+            time = CampaignTime.Never;
         }
         public override void OnGameLoaded(Game game, object initializerObject)
         {
@@ -72,6 +73,7 @@ namespace gunmod
             riflegun.getint();
             base.OnGameLoaded(game, initializerObject);
             load = true;
+            time = CampaignTime.Never;
         }
         private void ixmelix_test() {
             InformationManager.ShowTextInquiry(new TextInquiryData("开发者测试", "输入代码", true, true, "确定", "取消", code =>
@@ -104,7 +106,8 @@ namespace gunmod
 
 
         /// <summary>
-        /// Static, so it is shared across games in one session. Never means no grant has run yet.
+        /// Static, so it is reset to Never when a game is created or loaded. Never means no grant
+        /// has run yet in this game.
         /// </summary>
         public static CampaignTime time = CampaignTime.Never;
         protected override void OnApplicationTick(float dt)

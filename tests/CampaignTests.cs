@@ -129,7 +129,8 @@ namespace gunmod.Tests
         {
             Settings.Write("[部队]\n开启=" + on + "\n");
             World.NewCampaign();
-            GameHost.StartCampaign(GameHost.SaveCampaign());
+            DataStore save = GameHost.SaveCampaign();
+            GameHost.StartCampaign(save);
             CharacterObject looter = new CharacterObject("looter", "强盗");
             CharacterObject recruit = new CharacterObject("recruit", "新兵");
             CharacterObject religious = CharacterObject.Find("br_t6_a");
@@ -152,6 +153,9 @@ namespace gunmod.Tests
             Assert.Equal(50, MobileParty.MainParty.MemberRoster.GetTroopCount(looter));
             GameHost.PassDays(1.5f);
             Assert.Equal(on ? 41 : 50, under.MemberRoster.GetTroopCount(looter));
+            GameHost.StartCampaign(save);
+            GameHost.Tick();
+            Assert.Equal(on ? 37 : 50, under.MemberRoster.GetTroopCount(looter));
             Settings.Remove();
         }
 

@@ -52,7 +52,6 @@ namespace gunmod.Tests
         public static void NewCampaign(int gold = 100)
         {
             GameHost.LoadModule(ModuleRoot, typeof(SubModule).Assembly);
-            SubModule.time = CampaignTime.Never;
             InformationManager.Messages.Clear();
             Hero.MainHero = new Hero("玩家", gold);
             MobileParty.MainParty = new MobileParty();
