@@ -28,6 +28,7 @@ namespace gunmod
         protected override void OnGameStart(Game game, IGameStarter gameStarterObject)
         {
             base.OnGameStart(game, gameStarterObject);
+            time = CampaignTime.Never;
             if (gameStarterObject is CampaignGameStarter starter)
             {
                 AddBehaviors(starter);
@@ -65,7 +66,6 @@ namespace gunmod
         {
             base.OnNewGameCreated(game, initializerObject);
             load = true;
-            time = CampaignTime.Never;
         }
         public override void OnGameLoaded(Game game, object initializerObject)
         {
@@ -73,7 +73,6 @@ namespace gunmod
             riflegun.getint();
             base.OnGameLoaded(game, initializerObject);
             load = true;
-            time = CampaignTime.Never;
         }
         private void ixmelix_test() {
             InformationManager.ShowTextInquiry(new TextInquiryData("开发者测试", "输入代码", true, true, "确定", "取消", code =>
@@ -106,7 +105,7 @@ namespace gunmod
 
 
         /// <summary>
-        /// Static, so it is reset to Never when a game is created or loaded. Never means no grant
+        /// Static, so it is reset to Never when a game starts, new or loaded. Never means no grant
         /// has run yet in this game.
         /// </summary>
         public static CampaignTime time = CampaignTime.Never;
