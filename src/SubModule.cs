@@ -64,6 +64,7 @@ namespace gunmod
         }
         public override void OnNewGameCreated(Game game, object initializerObject)
         {
+            riflegun.getint();
             base.OnNewGameCreated(game, initializerObject);
             load = true;
         }

@@ -130,7 +130,6 @@ namespace gunmod.Tests
             Settings.Write("[部队]\n开启=" + on + "\n");
             World.NewCampaign();
             DataStore save = GameHost.SaveCampaign();
-            GameHost.StartCampaign(save);
             CharacterObject looter = new CharacterObject("looter", "强盗");
             CharacterObject recruit = new CharacterObject("recruit", "新兵");
             CharacterObject religious = CharacterObject.Find("br_t6_a");
