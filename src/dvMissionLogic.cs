@@ -21,7 +21,7 @@ namespace gunmod
 
         List<riflegun> Rifleguns = new List<riflegun>();
 
-        FormationClass chosed;
+        FormationClass chosen;
 
         bool lowHp = false;
 
@@ -29,7 +29,7 @@ namespace gunmod
 
         bool forceSlowmo = false;
 
-        int lop = 0;
+        int hpTicker = 0;
 
         int ticker = 0;
 
@@ -37,9 +37,9 @@ namespace gunmod
 
         List<Mission.Missile> bullets = new List<Mission.Missile>();
 
-        float cdt = 0;
+        float gunTickTime = 0;
 
-        MissionObject ob = null;
+        MissionObject ignoredObject = null;
 
         /// <summary>
         /// Matches go into a separate list first, because removing from Rifleguns while looping
@@ -71,50 +71,50 @@ namespace gunmod
         {
             if (Input.IsPressed(InputKey.D1))
             {
-                chosed = FormationClass.Infantry;
-                helper.playtext(gunhelper.chineseString(chosed));
+                chosen = FormationClass.Infantry;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.D2))
             {
-                chosed = FormationClass.Ranged;
-                helper.playtext(gunhelper.chineseString(chosed));
+                chosen = FormationClass.Ranged;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.D3))
             {
-                chosed = FormationClass.Cavalry;
-                helper.playtext(gunhelper.chineseString(chosed));
+                chosen = FormationClass.Cavalry;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.D4))
             {
-                chosed = FormationClass.HorseArcher;
-                helper.playtext(gunhelper.chineseString(chosed));
+                chosen = FormationClass.HorseArcher;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.D5))
             {
-                chosed = FormationClass.Skirmisher;
-                helper.playtext(gunhelper.chineseString(chosed));
+                chosen = FormationClass.Skirmisher;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.D6))
             {
-                chosed = FormationClass.HeavyInfantry;
-                helper.playtext(gunhelper.chineseString(chosed));
+                chosen = FormationClass.HeavyInfantry;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.D7))
             {
-                chosed = FormationClass.LightCavalry;
-                helper.playtext(gunhelper.chineseString(chosed));
+                chosen = FormationClass.LightCavalry;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.D8))
             {
-                chosed = FormationClass.HeavyCavalry;
-                helper.playtext(gunhelper.chineseString(chosed));
+                chosen = FormationClass.HeavyCavalry;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.D9))
             {
                 // D9 selects NumberOfRegularFormations, which is not one of the regular formation
                 // classes.
-                chosed = FormationClass.NumberOfRegularFormations;
-                helper.playtext(gunhelper.chineseString(chosed));
+                chosen = FormationClass.NumberOfRegularFormations;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.V))
             {
@@ -123,17 +123,17 @@ namespace gunmod
             else if (Input.IsPressed(InputKey.D0))
             {
                 // Unset is the "all groups" value: the hold and fire orders match every formation
-                // under the player when chosed is Unset.
-                chosed = FormationClass.Unset;
-                helper.playtext(gunhelper.chineseString(chosed));
+                // under the player when chosen is Unset.
+                chosen = FormationClass.Unset;
+                helper.playtext(gunhelper.chineseString(chosen));
             }
             else if (Input.IsPressed(InputKey.U))
             {
-                shootTogether.onAndoff(chosed);
+                shootTogether.onAndoff(chosen);
             }
             else if (Input.IsPressed(InputKey.H))
             {
-                shootTogether.ToggleVolley(this.Mission, chosed);
+                shootTogether.ToggleVolley(this.Mission, chosen);
             }
             else if (Input.IsPressed(InputKey.Numpad6))
             {
@@ -143,23 +143,23 @@ namespace gunmod
         }
 
         /// <summary>
-        /// lop cycles through 0..50, so lop == 1 comes round once every 51 calls. The conditions on
-        /// lop % 4 and lop % 5 fire more often, so low health and forced slow motion add small
-        /// health ticks more frequently than the baseline.
+        /// hpTicker cycles through 0..50, so hpTicker == 1 comes round once every 51 calls. The
+        /// conditions on hpTicker % 4 and hpTicker % 5 fire more often, so low health and forced
+        /// slow motion add small health ticks more frequently than the baseline.
         /// </summary>
         public void playerHp()
         {
             Agent player = Agent.Main;
-            lop += 1;
-            if (lop > 50)
+            hpTicker += 1;
+            if (hpTicker > 50)
             {
-                lop = 0;
+                hpTicker = 0;
             }
             if (helper.notNull(player) && player.IsActive())
             {
                 // Each step adds only 0.0001, so this nudges health rather than healing. It only
                 // runs while health is below HealthLimit.
-                if (player.Health < player.HealthLimit && lop == 1)
+                if (player.Health < player.HealthLimit && hpTicker == 1)
                 {
                     player.Health += 0.0001f;
                 }
@@ -168,7 +168,7 @@ namespace gunmod
                 // first in a tick, so it reads the flag on the next tick.
                 if (player.Health < player.HealthLimit * slowmotionHp)
                 {
-                    if (lop % 4 == 0)
+                    if (hpTicker % 4 == 0)
                     {
                         player.Health += 0.0001f;
                     }
@@ -178,11 +178,11 @@ namespace gunmod
                 {
                     lowHp = false;
                 }
-                if (forceSlowmo && player.Health < player.HealthLimit && lop % 5 == 0)
+                if (forceSlowmo && player.Health < player.HealthLimit && hpTicker % 5 == 0)
                 {
                     player.Health += 0.0001f;
                 }
-                if (helper.notNull(player.MountAgent) && player.MountAgent.Health < player.MountAgent.HealthLimit && lop == 1)
+                if (helper.notNull(player.MountAgent) && player.MountAgent.Health < player.MountAgent.HealthLimit && hpTicker == 1)
                 {
                     player.MountAgent.Health += 0.0001f;
                 }
@@ -280,9 +280,9 @@ namespace gunmod
                 {
                     r.start();
                 }
-                // cdt collects frame time between gun ticks, so onguntick receives the total
-                // elapsed time since its last call rather than one frame's dt.
-                cdt = cdt + dt;
+                // gunTickTime collects frame time between gun ticks, so onguntick receives the
+                // total elapsed time since its last call rather than one frame's dt.
+                gunTickTime = gunTickTime + dt;
                 classpad();
                 tickon(dt);
                 if (usingSlowmotion)
@@ -300,8 +300,8 @@ namespace gunmod
                 shootTogether.OnTick(dt);
                 // ticker runs 0..99. Ticks 0, 33, 66 and 99 go to playerfix and checkguns. Other
                 // multiples of 3 go to the gun tick. Because 33, 66 and 99 are also multiples of
-                // 3, those ticks skip onguntick and cdt keeps growing until the next one: for
-                // example from tick 30 to tick 36.
+                // 3, those ticks skip onguntick and gunTickTime keeps growing until the next one,
+                // for example from tick 30 to tick 36.
                 ticker = ticker + 1;
                 if (ticker > 99)
                 {
@@ -314,8 +314,8 @@ namespace gunmod
                 }
                 else if (ticker % 3 == 0)
                 {
-                    onguntick(cdt);
-                    cdt = 0;
+                    onguntick(gunTickTime);
+                    gunTickTime = 0;
                 }
                 GameLogWriter.Write("missiontick end");
             }
@@ -355,17 +355,17 @@ namespace gunmod
         /// An existing entry that matches this agent and gun type is reused. Otherwise a new one is
         /// created and started on first shot, which covers agents missed in OnAgentBuild.
         /// </summary>
-        public void setfire(Agent gun,MissionWeapon weapon)
+        public void setfire(Agent shooter,MissionWeapon weapon)
         {
             foreach (riflegun r in Rifleguns)
             {
-                if (r.isgun(gun, gunhelper.getGunType(weapon)))
+                if (r.isgun(shooter, gunhelper.getGunType(weapon)))
                 {
                     r.openfire();
                     return;
                 }
             }
-            riflegun rifle = new riflegun(gun, weapon);
+            riflegun rifle = new riflegun(shooter, weapon);
             Rifleguns.Add(rifle);
             rifle.start();
             rifle.openfire();
@@ -384,11 +384,11 @@ namespace gunmod
             int bangsound2 = MiscSoundContainer.SoundCodeAmbientNodeSiegeBoulderHit;
             int attacksound = MiscSoundContainer.SoundCodeSiegeSiegetowerDoorland;
             int attackshield = CombatSoundContainer.SoundCodeMissionCombatWoodShieldBash;
-            int deleteSound7 = MiscSoundContainer.SoundCodeMovementFoleyDoorClose;
+            int closesound = MiscSoundContainer.SoundCodeMovementFoleyDoorClose;
             int bangsound3 = CombatSoundContainer.SoundCodeMissionCombatBoulderHigh;
             int headsound = CombatSoundContainer.SoundCodeMissionCombatThrowingStoneHigh;
             int hitsound = CombatSoundContainer.SoundCodeMissionCombatCutHigh;
-            int deleteSound6 = ItemPhysicsSoundContainer.SoundCodePhysicsBoulderWood;
+            int woodsound = ItemPhysicsSoundContainer.SoundCodePhysicsBoulderWood;
 
             Mission.MakeSoundOnlyOnRelatedPeer(bangsound,shooterAgent.Position,Agent.Main.Index);
             Mission.MakeSoundOnlyOnRelatedPeer(attacksound, shooterAgent.Position, Agent.Main.Index);
@@ -406,7 +406,7 @@ namespace gunmod
 
             if (position.Distance(this.Mission.GetCameraFrame().origin) < 6)
             {
-                Mission.MakeSoundOnlyOnRelatedPeer(deleteSound7, shooterAgent.Position, Agent.Main.Index);
+                Mission.MakeSoundOnlyOnRelatedPeer(closesound, shooterAgent.Position, Agent.Main.Index);
             }
 
             if (position.Distance(this.Mission.GetCameraFrame().origin) < 5.5f)
@@ -425,7 +425,7 @@ namespace gunmod
             }
             if (position.Distance(this.Mission.GetCameraFrame().origin) < 4)
             {
-                Mission.MakeSoundOnlyOnRelatedPeer(deleteSound6, shooterAgent.Position, Agent.Main.Index);
+                Mission.MakeSoundOnlyOnRelatedPeer(woodsound, shooterAgent.Position, Agent.Main.Index);
             }
         }
 
@@ -441,11 +441,11 @@ namespace gunmod
             int bangsound2 = MiscSoundContainer.SoundCodeAmbientNodeSiegeBoulderHit;
             int attacksound = MiscSoundContainer.SoundCodeSiegeSiegetowerDoorland;
             int attackshield = CombatSoundContainer.SoundCodeMissionCombatWoodShieldBash;
-            int deleteSound7 = MiscSoundContainer.SoundCodeMovementFoleyDoorClose;
+            int closesound = MiscSoundContainer.SoundCodeMovementFoleyDoorClose;
             int bangsound3 = CombatSoundContainer.SoundCodeMissionCombatBoulderHigh;
             int headsound = CombatSoundContainer.SoundCodeMissionCombatThrowingStoneHigh;
             int hitsound = CombatSoundContainer.SoundCodeMissionCombatCutHigh;
-            int deleteSound6 = ItemPhysicsSoundContainer.SoundCodePhysicsBoulderWood;
+            int woodsound = ItemPhysicsSoundContainer.SoundCodePhysicsBoulderWood;
 
             Mission.MakeSound(bangsound, shooterAgent.Position, false, true, shooterAgent.Index, shooterAgent.Index);
             Mission.MakeSound(attacksound, shooterAgent.Position, false, true, 0, 0);
@@ -463,7 +463,7 @@ namespace gunmod
 
             if (position.Distance(this.Mission.GetCameraFrame().origin) < 6)
             {
-                Mission.MakeSound(deleteSound7, shooterAgent.Position, false, true, shooterAgent.Index, shooterAgent.Index);
+                Mission.MakeSound(closesound, shooterAgent.Position, false, true, shooterAgent.Index, shooterAgent.Index);
             }
 
             if (position.Distance(this.Mission.GetCameraFrame().origin) < 5.5f)
@@ -482,7 +482,7 @@ namespace gunmod
             }
             if (position.Distance(this.Mission.GetCameraFrame().origin) < 4)
             {
-                Mission.MakeSound(deleteSound6, shooterAgent.Position, false, true, shooterAgent.Index, shooterAgent.Index);
+                Mission.MakeSound(woodsound, shooterAgent.Position, false, true, shooterAgent.Index, shooterAgent.Index);
             }
         }
 
@@ -493,9 +493,9 @@ namespace gunmod
         /// or when the shooter's gun has no usable item, a flat 5 is taken. Same-team hits skip the
         /// shield path but still reach the flat 5.
         /// </summary>
-        public void breaksheild(Agent shooter,Agent agent)
+        public void breakshield(Agent shooter,Agent agent)
         {
-            bool dothis = true;
+            bool flatDamage = true;
             if (agent != null && agent.Equipment != null && shooter != null && shooter.Team != agent.Team)
             {
                 for (int i = 0; i <= 4; i += 1)
@@ -505,21 +505,21 @@ namespace gunmod
                         riflegun r = getfirstgun(shooter);
                         if (r != null)
                         {
-                            int dam = 0;
+                            int damage = 0;
                             if (!r.getRifle().IsEmpty)
                             {
                                 if (r.getRifle().CurrentUsageItem != null)
                                 {
-                                    dam = (int)(r.getRifle().CurrentUsageItem.ThrustDamage * rate);
-                                    if (dam <= 5)
+                                    damage = (int)(r.getRifle().CurrentUsageItem.ThrustDamage * rate);
+                                    if (damage <= 5)
                                     {
-                                        dam = 5;
+                                        damage = 5;
                                     }
                                     if (agent.IsActive() && shooter != null)
                                     {
-                                        if (agent.Health > dam)
+                                        if (agent.Health > damage)
                                         {
-                                            agent.Health -= dam;
+                                            agent.Health -= damage;
                                         }
                                         else
                                         {
@@ -529,14 +529,14 @@ namespace gunmod
                                             agent.Die(new Blow(shooter.Index), Agent.KillInfo.Musket);
                                         }
                                     }
-                                    dothis = false;
+                                    flatDamage = false;
                                 }
                             }
                         }
                     }
                 }
             }
-            if (agent != null && dothis && agent.IsActive() && shooter != null)
+            if (agent != null && flatDamage && agent.IsActive() && shooter != null)
             {
                 if (agent.Health > 5)
                 {
@@ -557,7 +557,7 @@ namespace gunmod
             // get the extra damage.
             if (getfirstgun(attackerAgent) != null && collisionReaction == Mission.MissileCollisionReaction.BecomeInvisible)
             {
-                breaksheild(attackerAgent, attachedAgent);
+                breakshield(attackerAgent, attachedAgent);
             }
         }
 
@@ -593,7 +593,7 @@ namespace gunmod
         }
 
         /// <summary>
-        /// Clears CanAttack for the selected group, or for all groups under the player when chosed
+        /// Clears CanAttack for the selected group, or for all groups under the player when chosen
         /// is Unset. Formation.Index is compared with the FormationClass value as an int. The
         /// player agent is never changed.
         /// </summary>
@@ -602,12 +602,12 @@ namespace gunmod
             if (Agent.Main != null && Agent.Main.IsActive())
             {
                 Agent.Main.MakeVoice(new SkinVoiceManager.SkinVoiceType("HoldFire"), SkinVoiceManager.CombatVoiceNetworkPredictionType.Prediction);
-                helper.playtext(gunhelper.chineseString(chosed) + "停火");
+                helper.playtext(gunhelper.chineseString(chosen) + "停火");
                 foreach (Agent agent in this.Mission.Agents)
                 {
                     if (agent != null && agent.Formation != null && gunhelper.IsAgentUnderPlayer(agent))
                     {
-                        if (agent.Formation.Index == (int)chosed || chosed == FormationClass.Unset)
+                        if (agent.Formation.Index == (int)chosen || chosen == FormationClass.Unset)
                         {
                             if (agent != Agent.Main)
                             {
@@ -627,12 +627,12 @@ namespace gunmod
             if (Agent.Main != null && Agent.Main.IsActive())
             {
                 Agent.Main.MakeVoice(new SkinVoiceManager.SkinVoiceType("FireAtWill"), SkinVoiceManager.CombatVoiceNetworkPredictionType.Prediction);
-                helper.playtext(gunhelper.chineseString(chosed) + "开火");
+                helper.playtext(gunhelper.chineseString(chosen) + "开火");
                 foreach (Agent agent in this.Mission.Agents)
                 {
                     if (agent != null && agent.Formation != null && gunhelper.IsAgentUnderPlayer(agent))
                     {
-                        if (agent.Formation.Index == (int)chosed || chosed == FormationClass.Unset)
+                        if (agent.Formation.Index == (int)chosen || chosen == FormationClass.Unset)
                         {
                             if (agent != Agent.Main)
                             {
@@ -646,7 +646,7 @@ namespace gunmod
 
         /// <summary>
         /// Records at most one new missile per call, the first one from this shooter that is not
-        /// already tracked. ob is captured from the first recorded missile only.
+        /// already tracked. ignoredObject is captured from the first recorded missile only.
         /// </summary>
         public void addbullet(Agent shooterAgent)
         {
@@ -657,9 +657,9 @@ namespace gunmod
                     if (!bullets.Contains(m))
                     {
                         bullets.Add(m);
-                        if (ob == null)
+                        if (ignoredObject == null)
                         {
-                            ob = m.MissionObjectToIgnore;
+                            ignoredObject = m.MissionObjectToIgnore;
                         }
                         break;
                     }
