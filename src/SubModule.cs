@@ -64,14 +64,14 @@ namespace gunmod
         }
         public override void OnNewGameCreated(Game game, object initializerObject)
         {
-            riflegun.getint();
+            riflegun.readSettings();
             base.OnNewGameCreated(game, initializerObject);
             load = true;
         }
         public override void OnGameLoaded(Game game, object initializerObject)
         {
             // Runs before the base load handler.
-            riflegun.getint();
+            riflegun.readSettings();
             base.OnGameLoaded(game, initializerObject);
             load = true;
         }

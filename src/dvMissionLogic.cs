@@ -137,7 +137,7 @@ namespace gunmod
             }
             else if (Input.IsPressed(InputKey.Numpad6))
             {
-                riflegun.getint();
+                riflegun.readSettings();
                 helper.playtext("加载配置文件");
             }
         }
@@ -294,7 +294,7 @@ namespace gunmod
                 // reloads them on demand.
                 if (!riflegun.hasIniReloaded)
                 {
-                    riflegun.getint();
+                    riflegun.readSettings();
                     riflegun.hasIniReloaded = true;
                 }
                 shootTogether.OnTick(dt);
@@ -347,7 +347,7 @@ namespace gunmod
         {
             foreach (riflegun r in Rifleguns)
             {
-                r.updata(dt);
+                r.update(dt);
             }
         }
 

@@ -57,7 +57,7 @@ namespace gunmod
         /// Reads the settings file two folders above the assembly. Every value falls back to the
         /// given default when its key is absent, and the results are then clamped below.
         /// </summary>
-        public static void getint()
+        public static void readSettings()
         {
             // The relative path is resolved first, and then "/Config/Settings.ini" is appended by
             // plain string concatenation.
@@ -123,7 +123,8 @@ namespace gunmod
             }
         }
         /// <summary>
-        /// These initial values differ from the file defaults and are used only until getint runs.
+        /// These initial values differ from the file defaults and are used only until readSettings
+        /// runs.
         /// </summary>
         private static float Hreloadtime = 17;
 
@@ -164,7 +165,7 @@ namespace gunmod
         /// </summary>
         public MissionWeapon getBullet()
         {
-            MissionWeapon re=new MissionWeapon();
+            MissionWeapon bullet=new MissionWeapon();
             if (shooter != null && shooter.IsActive())
             {
 
@@ -177,13 +178,13 @@ namespace gunmod
                     {
                         if (shooter.Equipment[i].IsAnyAmmo())
                         {
-                            re = shooter.Equipment[i];
+                            bullet = shooter.Equipment[i];
                         }
                     }
                 }
             }
 
-            return re;
+            return bullet;
         }
         ParticleSystem gunfire;
         ParticleSystem spark;
@@ -193,7 +194,7 @@ namespace gunmod
         List<ParticleSystem> smokes = new List<ParticleSystem>();
         /// <summary>
         /// Turns every effect on with an emission multiplier of 0, so the systems are enabled but
-        /// emit nothing. Each timer is set so that updata switches them off again within a few
+        /// emit nothing. Each timer is set so that update switches them off again within a few
         /// frames.
         /// </summary>
         public void preload()
@@ -261,7 +262,7 @@ namespace gunmod
 
         float smoketimer;
         bool isfiring = false;
-        bool fireed;
+        bool fired;
         public static int SharedCounter = 0;
 
         Light light;
@@ -288,8 +289,8 @@ namespace gunmod
             // named all that is shown while the gun is not wielded. If no slot matches, this is
             // null.
             gunmesh = getGunEntity();
-            Vec3 plz = new Vec3();
-                // plz is the per-type base offset along the hand bone. All particle frames below
+            Vec3 baseOffset = new Vec3();
+                // baseOffset is the per-type offset along the hand bone. All particle frames below
                 // are measured from it.
                 smokeentity = GameEntity.CreateEmpty(Mission.Current.Scene, true);
 
@@ -298,7 +299,7 @@ namespace gunmod
                     
                 if (usingmesh)
                     {
-                        plz = new Vec3(0, 0, 1.15f);
+                        baseOffset = new Vec3(0, 0, 1.15f);
                         light_pos_onfoot = new Vec3(0, 2.15f, 1.55f);
                         light_pos_mount = new Vec3(0,  0, 1.55f);
                         body = TaleWorlds.Engine.Mesh.GetFromResource("baker_rifle").CreateCopy();
@@ -310,7 +311,7 @@ namespace gunmod
                     }
                     else
                     {
-                        plz = new Vec3(0, 0, 1.15f);
+                        baseOffset = new Vec3(0, 0, 1.15f);
                         light_pos_onfoot = new Vec3(0, 2.15f, 1.55f);
                         light_pos_mount = new Vec3(0, 0, 1.55f);
                         pin = TaleWorlds.Engine.Mesh.GetFromResource("spear_guard_14").CreateCopy();
@@ -352,7 +353,7 @@ namespace gunmod
                 {
                     if (usingmesh)
                     {
-                        plz = new Vec3(0, 0, 1.15f);
+                        baseOffset = new Vec3(0, 0, 1.15f);
                         light_pos_onfoot = new Vec3(0, 2.15f, 1.55f);
                         light_pos_mount = new Vec3(0, 0, 1.55f);
                         body = TaleWorlds.Engine.Mesh.GetFromResource("french_mousquiton").CreateCopy();
@@ -364,7 +365,7 @@ namespace gunmod
                     }
                     else
                     {
-                        plz = new Vec3(0, 0, 1.15f);
+                        baseOffset = new Vec3(0, 0, 1.15f);
                         light_pos_onfoot = new Vec3(0, 2.15f, 1.55f);
                         light_pos_mount = new Vec3(0, 0, 1.55f);
                         pin = TaleWorlds.Engine.Mesh.GetFromResource("spear_guard_14").CreateCopy();
@@ -404,7 +405,7 @@ namespace gunmod
                 }
                 else if (gunType == GunType.三眼神铳)
                 {
-                    plz = new Vec3(0, 0, 1.1f);
+                    baseOffset = new Vec3(0, 0, 1.1f);
                     light_pos_onfoot = new Vec3(0, 1.7f, 1.55f);
                     light_pos_mount = new Vec3(0, 0, 1.55f);
                     body = TaleWorlds.Engine.Mesh.GetFromResource("mace_handle_8").CreateCopy();
@@ -423,7 +424,7 @@ namespace gunmod
                 }
                 else if (gunType == GunType.简易火铳)
                 {
-                    plz = new Vec3(0, 0, 1.1f);
+                    baseOffset = new Vec3(0, 0, 1.1f);
                     light_pos_onfoot = new Vec3(0, 1.7f, 1.55f);
                     light_pos_mount = new Vec3(0, 0, 1.55f);
                     body = TaleWorlds.Engine.Mesh.GetFromResource("mace_handle_8").CreateCopy();
@@ -435,14 +436,14 @@ namespace gunmod
                     body.AddMesh(a5, l5);
                 }
 
-                // Particle frames sit at fixed heights above plz. For example, on 步枪 the smoke
-                // trail is at 1.15 + 0.45 = 1.6.
-                MatrixFrame particle   = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.30f) + plz);
-                MatrixFrame particle2 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.55f) + plz);
-                MatrixFrame particle3  = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.45f) + plz);
+                // Particle frames sit at fixed heights above baseOffset. For example, on 步枪 the
+                // smoke trail is at 1.15 + 0.45 = 1.6.
+                MatrixFrame particle   = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.30f) + baseOffset);
+                MatrixFrame particle2 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.55f) + baseOffset);
+                MatrixFrame particle3  = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.45f) + baseOffset);
 
-                MatrixFrame particle6 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0f) + plz);
-                MatrixFrame particle7 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.05f) + plz);
+                MatrixFrame particle6 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0f) + baseOffset);
+                MatrixFrame particle7 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.05f) + baseOffset);
 
                 gunfire = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_burning_agent", agent.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle);
                 spark   = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_sparkle_a", agent.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle6);
@@ -464,13 +465,13 @@ namespace gunmod
                 
                 {
                     // Example: for offset 2 there are 4 emitters, 90 degrees apart, with radius
-                    // 0.012 and height 1.5 above plz.
+                    // 0.012 and height 1.5 above baseOffset.
                     for (int i = 0; i < 2+ offset; i++)
                     {
-                        MatrixFrame yyy = new MatrixFrame(Mat3.Identity, new Vec3((float)Math.Sin(PI * 2 / (2 + offset) * i) * 0.01f*(1+ offset* 0.1f), (float)Math.Cos(PI * 2 / (2 + offset)* i) * 0.01f * (1 + offset * 0.1f), 0.5f*(1+ offset)) + plz);
-                        ParticleSystem bbb = ParticleSystem.CreateParticleSystemAttachedToBone("smoke_4", agent.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref yyy);
-                        bbb.SetRuntimeEmissionRateMultiplier(5);
-                        smokes.Add(bbb);
+                        MatrixFrame ringFrame = new MatrixFrame(Mat3.Identity, new Vec3((float)Math.Sin(PI * 2 / (2 + offset) * i) * 0.01f*(1+ offset* 0.1f), (float)Math.Cos(PI * 2 / (2 + offset)* i) * 0.01f * (1 + offset * 0.1f), 0.5f*(1+ offset)) + baseOffset);
+                        ParticleSystem ringSmoke = ParticleSystem.CreateParticleSystemAttachedToBone("smoke_4", agent.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref ringFrame);
+                        ringSmoke.SetRuntimeEmissionRateMultiplier(5);
+                        smokes.Add(ringSmoke);
                     }
                 }
 
@@ -534,7 +535,7 @@ namespace gunmod
             shooter.AgentVisuals.LazyUpdateAgentRendererData();
         }
         /// <summary>
-        /// Recreates all the effect systems after cleanfx, disabled, using the same plz offsets as
+        /// Recreates all the effect systems after cleanfx, disabled, using the same baseOffset as
         /// start. The smoke rings here use a wider radius of 0.2 × (1 + 0.1 × offset) and a height
         /// of 0.2 + 0.5 × offset, and they are left shown.
         /// </summary>
@@ -543,56 +544,55 @@ namespace gunmod
            
             float PI = 3.1415926f;
 
-            Vec3 plz=new Vec3();
-            Agent player = shooter;
+            Vec3 baseOffset=new Vec3();
             if (gunType == GunType.步枪)
             {
                 if (usingmesh)
                 {
-                    plz = new Vec3(0, 0, 1.15f);
+                    baseOffset = new Vec3(0, 0, 1.15f);
                 }
                 else
                 {
-                    plz = new Vec3(0, 0, 1.15f);
+                    baseOffset = new Vec3(0, 0, 1.15f);
                 }
             }
             else if (gunType == GunType.双管步枪)
             {
                 if (usingmesh)
                 {
-                    plz = new Vec3(0, 0, 1.15f);
+                    baseOffset = new Vec3(0, 0, 1.15f);
                 }
                 else
                 {
-                    plz = new Vec3(0, 0, 1.15f);
+                    baseOffset = new Vec3(0, 0, 1.15f);
                 }
             }
             else if (gunType == GunType.三眼神铳)
             {
-                plz = new Vec3(0, 0, 1.1f);
+                baseOffset = new Vec3(0, 0, 1.1f);
             }
             else if (gunType == GunType.简易火铳)
             {
-                plz = new Vec3(0, 0, 1.1f);
+                baseOffset = new Vec3(0, 0, 1.1f);
             }
             else
             {
 
-                plz = new Vec3(0, 0, 1.1f);
+                baseOffset = new Vec3(0, 0, 1.1f);
             }
 
-            MatrixFrame particle = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.3f) + plz);
-            MatrixFrame particle2 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.55f) + plz);
-            MatrixFrame particle3 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.45f) + plz);
+            MatrixFrame particle = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.3f) + baseOffset);
+            MatrixFrame particle2 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.55f) + baseOffset);
+            MatrixFrame particle3 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.45f) + baseOffset);
 
-            MatrixFrame particle6 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0f) + plz);
-            MatrixFrame particle7 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.05f) + plz);
+            MatrixFrame particle6 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0f) + baseOffset);
+            MatrixFrame particle7 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.05f) + baseOffset);
 
-            gunfire = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_burning_agent", player.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle);
-            spark = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_sparkle_a", player.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle6);
-            gunfire2 = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_burning_agent", player.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle2);
-            smoke = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_burning_jar_trail", player.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle3);
-            spark2 = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_sparkle_a", player.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle7);
+            gunfire = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_burning_agent", shooter.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle);
+            spark = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_sparkle_a", shooter.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle6);
+            gunfire2 = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_burning_agent", shooter.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle2);
+            smoke = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_burning_jar_trail", shooter.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle3);
+            spark2 = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_sparkle_a", shooter.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref particle7);
             smokes = new List<ParticleSystem>();
             
             gunfire.SetEnable(false);
@@ -610,10 +610,10 @@ namespace gunmod
             {
                 for (int i = 0; i < 2 + offset; i++)
                 {
-                    MatrixFrame yyy = new MatrixFrame(Mat3.Identity, new Vec3((float)Math.Sin(PI * 2 / (2 + offset) * i) * 0.2f * (1 + offset * 0.1f), (float)Math.Cos(PI * 2 / (2 + offset) * i) * 0.2f * (1 + offset * 0.1f), 0.2f + 0.5f * (offset)) + plz);
-                    ParticleSystem bbb = ParticleSystem.CreateParticleSystemAttachedToBone("smoke_4", player.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref yyy);
-                    bbb.SetRuntimeEmissionRateMultiplier(3);
-                    smokes.Add(bbb);
+                    MatrixFrame ringFrame = new MatrixFrame(Mat3.Identity, new Vec3((float)Math.Sin(PI * 2 / (2 + offset) * i) * 0.2f * (1 + offset * 0.1f), (float)Math.Cos(PI * 2 / (2 + offset) * i) * 0.2f * (1 + offset * 0.1f), 0.2f + 0.5f * (offset)) + baseOffset);
+                    ParticleSystem ringSmoke = ParticleSystem.CreateParticleSystemAttachedToBone("smoke_4", shooter.AgentVisuals.GetSkeleton(), Game.Current.HumanMonster.MainHandItemBoneIndex, ref ringFrame);
+                    ringSmoke.SetRuntimeEmissionRateMultiplier(3);
+                    smokes.Add(ringSmoke);
                 }
             }
 
@@ -628,50 +628,50 @@ namespace gunmod
         void fxposRestart()
         {
 
-            Vec3 plz = new Vec3();
+            Vec3 baseOffset = new Vec3();
             if (gunType == GunType.步枪)
             {
                 if (usingmesh)
                 {
-                    plz = new Vec3(0, 0, 1.15f);
+                    baseOffset = new Vec3(0, 0, 1.15f);
                 }
                 else
                 {
-                    plz = new Vec3(0, 0, 1.15f);
+                    baseOffset = new Vec3(0, 0, 1.15f);
                 }
             }
             else if (gunType == GunType.双管步枪)
             {
                 if (usingmesh)
                 {
-                    plz = new Vec3(0, 0, 1.15f);
+                    baseOffset = new Vec3(0, 0, 1.15f);
                 }
                 else
                 {
-                    plz = new Vec3(0, 0, 1.15f);
+                    baseOffset = new Vec3(0, 0, 1.15f);
                 }
             }
             else if (gunType == GunType.三眼神铳)
             {
-                plz = new Vec3(0, 0, 1.1f);
+                baseOffset = new Vec3(0, 0, 1.1f);
             }
             else if (gunType == GunType.简易火铳)
             {
-                plz = new Vec3(0, 0, 1.1f);
+                baseOffset = new Vec3(0, 0, 1.1f);
             }
             else
             {
 
-                plz = new Vec3(0, 0, 1.1f);
+                baseOffset = new Vec3(0, 0, 1.1f);
             }
 
             float PI = 3.1415926f;
-            MatrixFrame particle = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.30f) + plz);
-            MatrixFrame particle2 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.55f) + plz);
-            MatrixFrame particle3 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.45f) + plz);
+            MatrixFrame particle = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.30f) + baseOffset);
+            MatrixFrame particle2 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.55f) + baseOffset);
+            MatrixFrame particle3 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.45f) + baseOffset);
 
-            MatrixFrame particle6 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0f) + plz);
-            MatrixFrame particle7 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.05f) + plz);
+            MatrixFrame particle6 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0f) + baseOffset);
+            MatrixFrame particle7 = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0.05f) + baseOffset);
 
             gunfire.SetLocalFrame(ref particle);
             spark.SetLocalFrame(ref particle6);
@@ -684,17 +684,17 @@ namespace gunmod
             gunfire2.SetRuntimeEmissionRateMultiplier(10);
             smoke.SetRuntimeEmissionRateMultiplier(10);
             spark2.SetRuntimeEmissionRateMultiplier(10);
-            int a = 0;
+            int smokeIndex = 0;
             for (int offset = 0; offset < scaleSmoke; offset++)
 
             {
                 for (int i = 0; i < 2 + offset; i++)
                 {
-                    MatrixFrame yyy = new MatrixFrame(Mat3.Identity, new Vec3((float)Math.Sin(PI * 2 / (2 + offset) * i) * 0.01f * (1 + offset * 0.1f), (float)Math.Cos(PI * 2 / (2 + offset) * i) * 0.01f * (1 + offset * 0.1f), 0.5f * (1 + offset)) + plz);
+                    MatrixFrame ringFrame = new MatrixFrame(Mat3.Identity, new Vec3((float)Math.Sin(PI * 2 / (2 + offset) * i) * 0.01f * (1 + offset * 0.1f), (float)Math.Cos(PI * 2 / (2 + offset) * i) * 0.01f * (1 + offset * 0.1f), 0.5f * (1 + offset)) + baseOffset);
 
-                    smokes[a].SetLocalFrame(ref yyy);
-                    smokes[a].SetRuntimeEmissionRateMultiplier(2);
-                    a++;
+                    smokes[smokeIndex].SetLocalFrame(ref ringFrame);
+                    smokes[smokeIndex].SetRuntimeEmissionRateMultiplier(2);
+                    smokeIndex++;
                 }
             }
         }
@@ -720,14 +720,14 @@ namespace gunmod
                 if (shooter != null && shooter.IsActive())
                 {
 
-                    ActionIndexCache currentHoldingAssaultWeaponAction = shooter.GetCurrentAction(1);
-                    if (currentHoldingAssaultWeaponAction != null && currentHoldingAssaultWeaponAction.Name.Contains("act_reload_crossbow"))
+                    ActionIndexCache action = shooter.GetCurrentAction(1);
+                    if (action != null && action.Name.Contains("act_reload_crossbow"))
                     {
                         reloadtimer -= dt;
                         shooter.SetCurrentActionSpeed(1, 2);
                         // Any non-horseback reload action is swapped for the horseback one, so
                         // this code only steps the horseback variant.
-                        if (!currentHoldingAssaultWeaponAction.Name.Contains("horseback"))
+                        if (!action.Name.Contains("horseback"))
                         {
 
                             shooter.SetActionChannel(1, ActionIndexCache.Create("act_reload_crossbow_horseback"), false, 0UL, 0.0f, 0.2f, -0.2f, 0.4f, 0f, false, -0.2f, 0, true);
@@ -766,10 +766,9 @@ namespace gunmod
                     }
                     else if (gunhelper.isCrossbow(getRifle()) && gunhelper.getGunType(getRifle()) == gunType)
                     {
-                        MissionWeapon a = getRifle();
-                        a = a.AmmoWeapon;
+                        MissionWeapon ammo = getRifle().AmmoWeapon;
 
-                        if (!a.IsEmpty)
+                        if (!ammo.IsEmpty)
                         {
                             body.SetLocalFrame(gunpos1);
                             
@@ -799,13 +798,12 @@ namespace gunmod
         {
             if (shooter != null && shooter.IsActive())
             {
-                MissionWeapon re = shooter.WieldedWeapon;
-            if (!re.IsEmpty && gunhelper.getGunType(shooter.WieldedWeapon) == gunType)
+                MissionWeapon wielded = shooter.WieldedWeapon;
+            if (!wielded.IsEmpty && gunhelper.getGunType(shooter.WieldedWeapon) == gunType)
             {
                 showgun();
-                    re = shooter.WieldedWeapon;
-                    re = re.AmmoWeapon;
-                    if (!re.IsEmpty)
+                    MissionWeapon ammo = shooter.WieldedWeapon.AmmoWeapon;
+                    if (!ammo.IsEmpty)
                     {
 
                         if (gunType == GunType.步枪 || gunType == GunType.双管步枪)
@@ -859,7 +857,7 @@ namespace gunmod
         /// </summary>
         public void openfire()
         {
-            fireed = true;
+            fired = true;
             if (gunType == GunType.步枪)
             {
                 reloadtimer = Greloadtime;
@@ -917,7 +915,7 @@ namespace gunmod
         /// Expected to run every frame. It hides the smoke once smoketimer expires, and turns off
         /// the flash once firetimer expires.
         /// </summary>
-        public void updata(float dt)
+        public void update(float dt)
         {
             if (shooter != null && shooter.IsActive())
             {
@@ -937,9 +935,9 @@ namespace gunmod
                 {
                     smoketimer = 0f;
                     gunhelper.hide(smokes);
-                    if (fireed)
+                    if (fired)
                     {
-                        fireed = false;
+                        fired = false;
 
                     }
                 }

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace gunmod.Tests
 {
-    /// <summary>Writes the settings file where riflegun.getint reads it: two folders above the mod's DLL.</summary>
+    /// <summary>Writes the settings file where riflegun.readSettings reads it: two folders above the mod's DLL.</summary>
     static class Settings
     {
         static string File => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(riflegun).Assembly.Location), "..", "..", "Config", "Settings.ini"));

@@ -10,13 +10,13 @@ namespace gunmod.Tests
     public class SettingsTests
     {
         [Fact]
-        public void GetintReadsTheFileAddsTwoSecondsAndAppliesTheFloors()
+        public void ReadSettingsReadsTheFileAddsTwoSecondsAndAppliesTheFloors()
         {
             Settings.Write("[装弹时间]\n三眼神铳=20\n步枪 = -5\n双管步枪=1\n简易火铳=0\n[特效]\n烟雾尺寸=2\n使用模型=false\n" +
                 "[齐射]\n齐射比例=1.5\n强制开火时长=0.2\n[穿盾]\n伤害比例=0.8\n[自动恢复]\n强制慢动作体力=0.4\n开启=true\n[部队]\n火枪手比例=0.2\n开启=true\n");
             CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            riflegun.getint();
+            riflegun.readSettings();
             CultureInfo.CurrentCulture = culture;
             Assert.Equal(22f, Settings.Private<float>("Hreloadtime"));
             Assert.Equal(2f, Settings.Private<float>("Greloadtime"));
@@ -34,15 +34,15 @@ namespace gunmod.Tests
         }
 
         [Fact]
-        public void GetintGivesTheDefaultsForAMissingFileOrKey()
+        public void ReadSettingsGivesTheDefaultsForAMissingFileOrKey()
         {
             Settings.Write("[装弹时间]\n步枪=3\n[穿盾]\n伤害比例=-1\n");
-            riflegun.getint();
+            riflegun.readSettings();
             Assert.Equal(5f, Settings.Private<float>("Greloadtime"));
             Assert.Equal(18f, Settings.Private<float>("Hreloadtime"));
             Assert.Equal(0.3f, dvMissionLogic.rate);
             Settings.Remove();
-            riflegun.getint();
+            riflegun.readSettings();
             Assert.Equal(11f, Settings.Private<float>("Greloadtime"));
             Assert.Equal(14f, Settings.Private<float>("Breloadtime"));
             Assert.Equal(12f, Settings.Private<float>("Sreloadtime"));
