@@ -39,7 +39,7 @@ namespace gunmod
             /// <summary>
             /// The seed is the current second, so it is always between 0 and 59.
             /// </summary>
-            public Random(int y) : base(y) { }
+            public Random(int seed) : base(seed) { }
             /// <summary>
             /// Returns a value from a up to and including b.
             /// </summary>
@@ -66,51 +66,50 @@ namespace gunmod
         /// <param name="party"></param>
         public static void religionmen(this MobileParty party)
         {
-            // num1 sums the per-stack cuts, so it can be smaller than a tenth of count.
-            int num1 = 0;
+            // removed sums the per-stack cuts, so it can be smaller than a tenth of count.
+            int removed = 0;
             int count = 0;
-            int num2 = 0;
-            List<CharacterObject> characterObjectList1 = new List<CharacterObject>();
-            List<int> intList = new List<int>();
+            int kept = 0;
+            List<CharacterObject> troops = new List<CharacterObject>();
+            List<int> cuts = new List<int>();
             if (notNull(party) && notNull(party.MemberRoster))
             {
                 for (int index = 0; index < party.MemberRoster.Count; ++index)
                 {
                     CharacterObject characterAtIndex = party.MemberRoster.GetCharacterAtIndex(index);
-                    // Heroes and troops whose id contains "br_" count toward num2 and are never
+                    // Heroes and troops whose id contains "br_" count toward kept and are never
                     // cut.
-                    if (!party.MemberRoster.GetCharacterAtIndex(index).IsHero && !characterAtIndex.StringId.Contains("br_"))
+                    if (!characterAtIndex.IsHero && !characterAtIndex.StringId.Contains("br_"))
                     {
                         count += party.MemberRoster.GetTroopCount(characterAtIndex);
                         // Each stack loses a tenth, rounded down. A stack of 9 loses 0 and a stack
                         // of 25 loses 2.
-                        num1 += (int)((double)party.MemberRoster.GetTroopCount(characterAtIndex) * 0.1);
-                        intList.Add((int)((double)party.MemberRoster.GetTroopCount(characterAtIndex) * 0.1));
-                        characterObjectList1.Add(characterAtIndex);
+                        removed += (int)(party.MemberRoster.GetTroopCount(characterAtIndex) * 0.1);
+                        cuts.Add((int)(party.MemberRoster.GetTroopCount(characterAtIndex) * 0.1));
+                        troops.Add(characterAtIndex);
                     }
                     else
-                        num2 += party.MemberRoster.GetTroopCount(characterAtIndex);
+                        kept += party.MemberRoster.GetTroopCount(characterAtIndex);
                 }
                 // If count is 0, the ratio is infinity or NaN and the test fails, so nothing is
                 // replaced.
-                if ((float)num2 / (float)count < helper.rate)
+                if ((float)kept / count < helper.rate)
                 {
-                    for (int index = 0; index < characterObjectList1.Count; ++index)
-                        party.MemberRoster.RemoveTroop(characterObjectList1[index], intList[index], new UniqueTroopDescriptor(), 0);
+                    for (int index = 0; index < troops.Count; ++index)
+                        party.MemberRoster.RemoveTroop(troops[index], cuts[index], new UniqueTroopDescriptor(), 0);
                     // Stacks cut to zero are dropped from the roster.
                     party.MemberRoster.RemoveZeroCounts();
                     // Each 5 removed troops become 4 br_t6_a and 1 br_t7_a, and the rest become
                     // br_t6_a. With 12 removed that gives 10 br_t6_a and 2 br_t7_a, so the party
                     // size stays the same.
-                    int num3 = num1 / 5;
-                    int num4 = num1 % 5;
-                    MobileParty mobileParty = party;
-                    for (int index = 0; index < num3; ++index)
+                    int groups = removed / 5;
+                    int rest = removed % 5;
+                    for (int index = 0; index < groups; ++index)
                     {
-                        mobileParty.MemberRoster.AddToCounts(CharacterObject.Find("br_t6_a"), 4, false, 0, 0, true, -1);
-                        mobileParty.MemberRoster.AddToCounts(CharacterObject.Find("br_t7_a"), 1, false, 0, 0, true, -1);
+                        party.MemberRoster.AddToCounts(CharacterObject.Find("br_t6_a"), 4, false, 0, 0, true, -1);
+                        party.MemberRoster.AddToCounts(CharacterObject.Find("br_t7_a"), 1, false, 0, 0, true, -1);
                     }
-                    mobileParty.MemberRoster.AddToCounts(CharacterObject.Find("br_t6_a"), num4, false, 0, 0, true, -1);
+                    party.MemberRoster.AddToCounts(CharacterObject.Find("br_t6_a"), rest, false, 0, 0, true, -1);
                 }
             }
         }
