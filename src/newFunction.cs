@@ -28,7 +28,7 @@ namespace gunmod
         /// <summary>
         /// Set to 1 by the "yes" reply and cleared by checkdata after it pays the special reward.
         /// </summary>
-        private int s = 0;
+        private int specialReward = 0;
         private int nog = 50;
         private List<Hero> heroes = new List<Hero>();
         /// <summary>
@@ -42,7 +42,7 @@ namespace gunmod
         public override void RegisterEvents()
         {
 
-            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, new Action<CampaignGameStarter>(this.OnSessionLaunched));
+            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, this.OnSessionLaunched);
 
         }
 
@@ -81,11 +81,10 @@ namespace gunmod
 
             
             var p = MobileParty.MainParty;
-            int j = talk;
 
             if (p != null && p.MemberRoster != null)
             {
-                if (j % 3 == 0)
+                if (talk % 3 == 0)
                 {
                     helper.playtext("获得武器奖励");
                     foreach (var item in Items.All)
@@ -118,7 +117,7 @@ namespace gunmod
 
                     }
                 }
-                else if (j % 5 == 0)
+                else if (talk % 5 == 0)
                 {
                     p.MemberRoster.AddToCounts(CharacterObject.Find("dv_t1"), 3);
                     p.MemberRoster.AddToCounts(CharacterObject.Find("dv_t3_s"), 1);
@@ -128,9 +127,9 @@ namespace gunmod
 
                 // Checked independently of the count branches, so the special reward can stack
                 // with either one.
-                if (s == 1)
+                if (specialReward == 1)
                 {
-                    s = 0;
+                    specialReward = 0;
 
                     p.MemberRoster.AddToCounts(CharacterObject.Find("dv_t6_s"), 2);
                     p.MemberRoster.AddToCounts(CharacterObject.Find("dv_t7_s"), 1);
@@ -152,14 +151,14 @@ namespace gunmod
         {
 
 
-            obj.AddGameMenuOption("town", "inchurch", "招募新式部队", MenuCallbackArgs =>
+            obj.AddGameMenuOption("town", "inchurch", "招募新式部队", args =>
             {
 
-                MenuCallbackArgs.optionLeaveType = GameMenuOption.LeaveType.Recruit;
+                args.optionLeaveType = GameMenuOption.LeaveType.Recruit;
                 // The option is shown whenever there is a current settlement.
                 return helper.notNull(Settlement.CurrentSettlement);
 
-            }, MenuCallbackArgs =>
+            }, args =>
             {
 
                 // Requires at least 50 gold, the price.
@@ -249,7 +248,7 @@ namespace gunmod
 
             obj.AddPlayerLine("tju_talk25", "tju25", "tju26", "坚持兴学强国的使命、实事求是的校训、严谨治学的校风、爱国奉献的传统和矢志创新的追求，是天大品格的核心表达，是激励全体天大人建设中国特色世界一流大学的强大精神动力。", () => true, null, 100, null, null);
             obj.AddDialogLine("tju_talk26", "tju26", "tju27", "讲完了吗？", () => true, null, 100, null);
-            obj.AddPlayerLine("tju_talk20", "tju27", "tju28", "如果你可以报考天津大学，你会去吗？", () => true, new ConversationSentence.OnConsequenceDelegate(() =>
+            obj.AddPlayerLine("tju_talk20", "tju27", "tju28", "如果你可以报考天津大学，你会去吗？", () => true, () =>
            {
                // Only a roll of 0 gives the "yes" reply and the special reward. Every other value
                // gives "no".
@@ -259,21 +258,21 @@ namespace gunmod
                setVisited(Hero.OneToOneConversationHero);
                
                talk++;
-           }), 100, null, null);
+           }, 100, null, null);
 
 
 
-            obj.AddDialogLine("tju_talk21", "tju28", "lord_pretalk", "会的", () => luck == 0, new ConversationSentence.OnConsequenceDelegate(() =>
+            obj.AddDialogLine("tju_talk21", "tju28", "lord_pretalk", "会的", () => luck == 0, () =>
             {
-                s = 1;
+                specialReward = 1;
                 
                 checkdata();
-            }), 100, null);
-            obj.AddDialogLine("tju_talk22", "tju28", "lord_pretalk", "不会", () => luck > 0, new ConversationSentence.OnConsequenceDelegate(() =>
+            }, 100, null);
+            obj.AddDialogLine("tju_talk22", "tju28", "lord_pretalk", "不会", () => luck > 0, () =>
             {
                
                 checkdata();
-            }), 100, null);
+            }, 100, null);
 
 
 
@@ -326,9 +325,9 @@ namespace gunmod
         {
             try
             {
-                dataStore.SyncData<List<CampaignTime>>("times", ref times);
-                dataStore.SyncData<List<Hero>>("heroes", ref heroes);
-                dataStore.SyncData<int>("talk", ref talk);
+                dataStore.SyncData("times", ref times);
+                dataStore.SyncData("heroes", ref heroes);
+                dataStore.SyncData("talk", ref talk);
             }
             catch (System.NullReferenceException)
             { }
