@@ -33,20 +33,20 @@ namespace gunmod
 
         public static GunType getGunType(this MissionWeapon weapon)
         {
-            string weaponType = "NULL";
+            string id = "NULL";
             // Empty slots, slots with no usage item and items with no StringId all count as no
             // gun.
             if (!weapon.IsEmpty && weapon.CurrentUsageItem != null && weapon.Item != null && weapon.Item.StringId != null)
             {
-                weaponType = weapon.Item.StringId;
+                id = weapon.Item.StringId;
             }
             else return GunType.NULL;
             // Checks run in order and the first matching substring wins, so an id containing
             // "dv_gun" is a 步枪 whatever else it contains.
-            if (weaponType.Contains("dv_gun")) return GunType.步枪;
-            if (weaponType.Contains("dv_3H_gun")) return GunType.三眼神铳;
-            if (weaponType.Contains("dv_simple_gun")) return GunType.简易火铳;
-            if (weaponType.Contains("dv_2B_gun")) return GunType.双管步枪;
+            if (id.Contains("dv_gun")) return GunType.步枪;
+            if (id.Contains("dv_3H_gun")) return GunType.三眼神铳;
+            if (id.Contains("dv_simple_gun")) return GunType.简易火铳;
+            if (id.Contains("dv_2B_gun")) return GunType.双管步枪;
 
 
             return GunType.NULL;
@@ -114,25 +114,25 @@ namespace gunmod
             return bows;
         }
 
-        public static bool hasRoloaded(this MissionWeapon weapon)
+        public static bool hasReloaded(this MissionWeapon weapon)
         {
             // Only reload phase 2 counts as loaded.
             return weapon.ReloadPhase == 2;
         }
 
 
-        public static bool hasAnyRoloaded(this List<MissionWeapon> weapons)
+        public static bool hasAnyReloaded(this List<MissionWeapon> weapons)
         {
             foreach (MissionWeapon w in weapons)
             {
-                if (hasRoloaded(w)) return true;
+                if (hasReloaded(w)) return true;
             }
             return false;
         }
 
         public static bool isReadyToShoot(this Agent agent)
         {
-            return agent.getBows().hasAnyRoloaded();
+            return agent.getBows().hasAnyReloaded();
         }
         public static bool isReadyToAttack(this Agent agent)
         {
@@ -187,18 +187,18 @@ namespace gunmod
         {
             // The test is strict, so a rate of 1 or more is never met.
             if (rate > 1) rate = 1;
-            double a = 0, b = 0;
+            double bowCount = 0, readyCount = 0;
             foreach (Agent agent in agents)
             {
                 if (agent != null && agent.IsActive() && agent.isUsingBow())
                 {
-                    a++;
-                    if (agent.isReadyToShoot()) b++;
+                    bowCount++;
+                    if (agent.isReadyToShoot()) readyCount++;
                 }
             }
             // With no active ranged agents this is 0/0, which is NaN, and the result is false. For
             // example, 3 loaded out of 4 gives 0.75, which passes a rate of 0.5.
-            return b / a > rate;
+            return readyCount / bowCount > rate;
         }
 
         public static bool isReadyToAttack(this List<Agent> agents)
@@ -212,12 +212,12 @@ namespace gunmod
             }
             return true;
         }
-        public static void setpos(this Agent agent, Vec2 pos, Vec3 di)
+        public static void setpos(this Agent agent, Vec2 pos, Vec3 direction)
         {
             GameLogWriter.Write("setpos_start");
             if (agent != null && agent.IsActive())
             {
-                agent.SetTargetPositionAndDirection(pos, di);
+                agent.SetTargetPositionAndDirection(pos, direction);
                 // The controller is set to AI after the target, so the agent walks to the spot
                 // itself.
                 agent.Controller = Agent.ControllerType.AI;
@@ -229,14 +229,14 @@ namespace gunmod
             GameLogWriter.Write("setpos(list)_start");
             // Agents are spaced d apart, starting half a step behind pos. For example, pos (0,0)
             // and d (2,0) place three agents at (-1,0), (1,0) and (3,0).
-            Vec2 du = -d*0.5f;
-            du += pos;
+            Vec2 spot = -d*0.5f;
+            spot += pos;
             // Every agent gets the same facing, taken from d turned by -90 through vechelper.row.
-            Vector2 nd = vechelper.row(vechelper.dv2(d), -90);
+            Vector2 facing = vechelper.row(vechelper.dv2(d), -90);
             for (int i = 0; i < agents.Count; i++)
             {
-                setpos(agents[i], du, new Vec3((float)nd.X, (float)nd.Y));
-                du += d;
+                setpos(agents[i], spot, new Vec3((float)facing.X, (float)facing.Y));
+                spot += d;
             }
             GameLogWriter.Write("setpos(list)_end");
         }

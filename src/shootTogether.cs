@@ -29,7 +29,7 @@ namespace gunmod
         private float timer;
 
         public static List<shootTogether> shootTogethers = new List<shootTogether>();
-        FormationClass fc;
+        FormationClass formationClass;
         bool allowShoot = true;
         Mission mission;
         /// <summary>
@@ -47,7 +47,7 @@ namespace gunmod
         {
             foreach(var a in shootTogethers)
             {
-                if(a.fc == formation)
+                if(a.formationClass == formation)
                 {
                     a.allowShoot = !a.allowShoot;
                     if (a.allowShoot)
@@ -112,7 +112,7 @@ namespace gunmod
             {
                 if (a != null && !a.IsMainAgent && a.Formation != null)
                 {
-                    if (a.Formation.Index == (int)fc)
+                    if (a.Formation.Index == (int)formationClass)
                     {
                         if (gunhelper.isUsingBow(a))
                         {
@@ -135,7 +135,7 @@ namespace gunmod
         #region create
         public shootTogether(Mission mission, FormationClass formation)
         {
-            fc = formation;
+            formationClass = formation;
             this.mission = mission;
             updateagents();
             allowShoot = true;
@@ -146,7 +146,7 @@ namespace gunmod
             shootTogether exist = null;
             foreach (shootTogether a in shootTogethers)
             {
-                if (a.fc == formation)
+                if (a.formationClass == formation)
                 {
                     exist = a;
                 }
