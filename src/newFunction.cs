@@ -29,7 +29,7 @@ namespace gunmod
         /// Set to 1 by the "yes" reply and cleared by checkdata after it pays the special reward.
         /// </summary>
         private int specialReward = 0;
-        private int nog = 50;
+        private int price = 50;
         private List<Hero> heroes = new List<Hero>();
         /// <summary>
         /// Parallel to heroes: times[i] is the last visit of heroes[i]. Both lists must keep the
@@ -162,9 +162,9 @@ namespace gunmod
             {
 
                 // Requires at least 50 gold, the price.
-                if (Hero.MainHero.Gold >= 50)
+                if (Hero.MainHero.Gold >= price)
                 {
-                    Hero.MainHero.ChangeHeroGold(-50);
+                    Hero.MainHero.ChangeHeroGold(-price);
                     var p = MobileParty.MainParty;
                     p.MemberRoster.AddToCounts(CharacterObject.Find("dv_t3_s"), 1);
                     p.MemberRoster.AddToCounts(CharacterObject.Find("dv_t2"), 1);
